@@ -29,7 +29,7 @@ namespace Calvavex.Glutton.AutoEat {
 			int replaced = 0;
 
 			// food.m_health = m_item.m_shared.m_food * multiplier
-			codeMatcher = codeMatcher.MatchForward(false,
+			codeMatcher = codeMatcher.MatchStartForward(
 				new CodeMatch(ci => ci.LoadsField(m_health)));
 			if (codeMatcher.IsValid) {
 				// Swaps the Food field read for m_item, then chains to the item's base value times
@@ -45,7 +45,7 @@ namespace Calvavex.Glutton.AutoEat {
 			}
 
 			// food.m_stamina = m_item.m_shared.m_foodStamina * multiplier
-			codeMatcher = codeMatcher.MatchForward(false,
+			codeMatcher = codeMatcher.MatchStartForward(
 				new CodeMatch(ci => ci.LoadsField(m_stamina)));
 			if (codeMatcher.IsValid) {
 				codeMatcher = codeMatcher.SetOperandAndAdvance(m_item)
@@ -59,7 +59,7 @@ namespace Calvavex.Glutton.AutoEat {
 			}
 
 			// food.m_eitr = m_item.m_shared.m_foodEitr * multiplier
-			codeMatcher = codeMatcher.MatchForward(false,
+			codeMatcher = codeMatcher.MatchStartForward(
 				new CodeMatch(ci => ci.LoadsField(m_eitr)));
 			if (codeMatcher.IsValid) {
 				codeMatcher = codeMatcher.SetOperandAndAdvance(m_item)
