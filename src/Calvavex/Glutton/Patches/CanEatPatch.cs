@@ -218,7 +218,7 @@ namespace Calvavex.Glutton.Patches
         private static void Postfix(Player __instance)
         {
             // 1) Set Player.m_maxFoods
-            var argh = GluttonPlugin.MaxFoodSlots;
+            var maxSlots = GluttonPlugin.MaxFoodSlots;
 
             // Both static and instance flags are passed so the field is found whichever kind it
             // is.
@@ -237,7 +237,7 @@ namespace Calvavex.Glutton.Patches
                 return;
             }
 
-            try { if (fi.IsStatic) fi.SetValue(null, argh); else fi.SetValue(__instance, argh); }
+            try { if (fi.IsStatic) fi.SetValue(null, maxSlots); else fi.SetValue(__instance, maxSlots); }
             catch (Exception ex) { GluttonPlugin.Log($"FoodLimitPatch: failed to set m_maxFoods: {ex.GetType().Name}: {ex.Message}", BepInEx.Logging.LogLevel.Warning, 0u); }
         }
     }
