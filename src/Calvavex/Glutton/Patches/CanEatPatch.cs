@@ -20,7 +20,7 @@ namespace Calvavex.Glutton.Patches
         {
             int maxSlots = GluttonPlugin.MaxFoodSlots;
 
-            // 1) If total foods < maxSlots, allow.
+            // If total foods < maxSlots, allow.
             if (__instance.m_foods.Count < maxSlots)
             {
                 // Any other refusal from the original CanEat is discarded while a slot is free.
@@ -28,11 +28,10 @@ namespace Calvavex.Glutton.Patches
                 return;
             }
 
-            // 2) Last slot logic:
-            //    Allow refresh if:
+            // With the slots full, allow a refresh if:
             //    - the food is already almost finished by percentage, OR
             //    - you could eat that food again.
-            float cutoff = (float)GluttonPlugin.GetConfigPercentage();
+            float cutoff = GluttonPlugin.GetConfigPercentage();
             string itemName = item?.m_shared?.m_name;
             // With no item name to match, the original method's result is kept.
             if (string.IsNullOrEmpty(itemName)) return;
@@ -217,7 +216,7 @@ namespace Calvavex.Glutton.Patches
         [HarmonyPostfix]
         private static void Postfix(Player __instance)
         {
-            // 1) Set Player.m_maxFoods
+            // Set Player.m_maxFoods
             var maxSlots = GluttonPlugin.MaxFoodSlots;
 
             // Both static and instance flags are passed so the field is found whichever kind it
