@@ -13,8 +13,7 @@ namespace Calvavex.Glutton.AutoEat {
 			if (food.m_dropPrefab == null)
 				food.m_dropPrefab = Kitchen.GenerateItemPrefab(food);
 
-			bool isEating = player.EatFood(food);
-			if (!isEating) return false;
+			if (!player.EatFood(food)) return false;
 
 			if (consumeFood) {
 				Inventory inventory = player.GetInventory();
